@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.IO;
 using UnityEngine;
-using ICSharpCode.SharpZipLib.Checksums;
+using ICSharpCode.SharpZipLib.Checksum;
 using ICSharpCode.SharpZipLib.Zip;
 using ICSharpCode.SharpZipLib.Zip.Compression;
 using SLua;
