@@ -123,6 +123,7 @@ namespace UnityEngine
             lock (Debug.errors)
                 Debug.errors.Clear();
             SLua.LuaSvr.Reset();
+            Input.Reset();
         }
 
         static bool Runs(Behaviour b)
