@@ -124,6 +124,7 @@ namespace UnityEngine
                 Debug.errors.Clear();
             SLua.LuaSvr.Reset();
             Input.Reset();
+            Graphics.ResetMedia();
         }
 
         static bool Runs(Behaviour b)
