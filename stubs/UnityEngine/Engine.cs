@@ -122,6 +122,7 @@ namespace UnityEngine
             Time.frameCount = 0;
             lock (Debug.errors)
                 Debug.errors.Clear();
+            AndroidDevice.Reset();
         }
 
         static bool Runs(Behaviour b)
