@@ -125,6 +125,7 @@ namespace UnityEngine
             SLua.LuaSvr.Reset();
             Input.Reset();
             Graphics.ResetMedia();
+            AndroidDevice.Reset();
         }
 
         static bool Runs(Behaviour b)
