@@ -122,6 +122,7 @@ namespace UnityEngine
             Time.frameCount = 0;
             lock (Debug.errors)
                 Debug.errors.Clear();
+            Application.Reset();
         }
 
         static bool Runs(Behaviour b)
