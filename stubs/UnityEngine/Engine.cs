@@ -126,6 +126,7 @@ namespace UnityEngine
             Input.Reset();
             Graphics.ResetMedia();
             AndroidDevice.Reset();
+            Application.Reset();
         }
 
         static bool Runs(Behaviour b)
