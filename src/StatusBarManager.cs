@@ -5,12 +5,13 @@ using UnityEngine;
 public static class StatusBarManager
 {
 	/// <summary>
-	/// Only hiding sets the bar state. Showing applies the style and a fixed colour.
+	/// Sets the bar state; showing also applies the style and a fixed colour.
 	/// </summary>
 	public static void Show(bool isShow,int style)
 	{
 		if (isShow)
 		{
+			AndroidStatusBar.statusBarState = AndroidStatusBar.States.Visible;
 			AndroidStatusBar.style = style;
 			AndroidStatusBar.statusBarColor = 0xffffff;
 		}
@@ -22,6 +23,7 @@ public static class StatusBarManager
 
 	public static void BarStyle(int style)
 	{
+		AndroidStatusBar.style = style;
 	}
 
 	public static void BarAnim(int anim)
