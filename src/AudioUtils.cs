@@ -46,13 +46,14 @@ public class AudioUtils
         int chanels = clip.channels;
         int sampleSize = clip.samples;
 
+        byte[] bytes = ConvertAudioClipToPCM16(clip);
         FileStream fileStream = new FileStream(filePath, FileMode.Create);
         fileStream.Seek(0, SeekOrigin.Begin);
 
         byte[] riff = Encoding.UTF8.GetBytes("RIFF");
         fileStream.Write(riff, 0, 4);
 
-        byte[] chunkSize = BitConverter.GetBytes(fileStream.Length - 8);
+        byte[] chunkSize = BitConverter.GetBytes(HEADER_SIZE - 8 + bytes.Length);
         fileStream.Write(chunkSize, 0, 4);
 
         byte[] wave = Encoding.UTF8.GetBytes("WAVE");
@@ -87,10 +88,8 @@ public class AudioUtils
         byte[] datastring = Encoding.UTF8.GetBytes("data");
         fileStream.Write(datastring, 0, 4);
 
-        byte[] subChunk2 = BitConverter.GetBytes(sampleSize * chanels * 2);
+        byte[] subChunk2 = BitConverter.GetBytes(bytes.Length);
         fileStream.Write(subChunk2, 0, 4);
-
-        byte[] bytes = ConvertAudioClipToPCM16(clip);
 
         fileStream.Write(bytes, 0, bytes.Length);
 

@@ -151,7 +151,8 @@ namespace Servers
         }
 
         /// <summary>The recognition request: 16-bit PCM (raw, or the first part of a multipart form)
-        /// answered with its length in seconds and its peak sample; no audio, no result.</summary>
+        /// answered with its length in seconds and its peak sample, ending in "，" as the service ends a
+        /// sentence; no audio, no result.</summary>
         int Recognize(HttpListenerRequest req, out byte[] body)
         {
             string token = req.QueryString["token"];
@@ -177,7 +178,7 @@ namespace Servers
             int peak = 0;
             for (int i = 0; i < samples; i++)
                 peak = Math.Max(peak, Math.Abs((int)BitConverter.ToInt16(pcm, i * 2)));
-            string[] result = samples == 0 ? new string[0] : new[] { string.Format("{0:0.00} s peak {1}", (double)samples / Math.Max(rate, 1), peak) };
+            string[] result = samples == 0 ? new string[0] : new[] { string.Format("{0:0.00} s peak {1}，", (double)samples / Math.Max(rate, 1), peak) };
             body = Json(new { err_no = 0, err_msg = "success.", sn = sn.ToString(), result = result });
             return 200;
         }
