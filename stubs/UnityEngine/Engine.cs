@@ -108,9 +108,11 @@ namespace UnityEngine
         /// <summary>Destroys every object and clears the stand-ins' state, for tests.</summary>
         public static void Reset()
         {
-            foreach (GameObject go in s_objects.ToArray())
-                if (go.transform.parent == null)
-                    DestroyNow(go);
+            // An OnDestroy may make objects (a manager's Instance()): they go too.
+            while (s_objects.Exists(go => go.transform.parent == null && !go.m_destroyed))
+                foreach (GameObject go in s_objects.ToArray())
+                    if (go.transform.parent == null)
+                        DestroyNow(go);
             s_objects.Clear();
             s_destroyQueue.Clear();
             s_coroutines.Clear();
