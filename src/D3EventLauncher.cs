@@ -14,7 +14,8 @@ public class D3EventLauncher : MonoBehaviour
     private D3EventListener m_selectListener;
 
     /// <summary>
-    /// When true, OnClick mirrors the touch x position across the screen width.
+    /// When true, OnDown mirrors the touch x position across the screen width before picking the
+    /// target.
     /// </summary>
     public static bool flipScreen
     {
@@ -80,8 +81,6 @@ public class D3EventLauncher : MonoBehaviour
     private void OnClick(GameObject go)
     {
         Vector3 pos = GetCurrentPosition();
-        // The flipped position is computed but the click target was already chosen in OnDown, so
-        // it has no effect on which listener fires.
         if(flipScreen)
         {
             pos.x = Screen.width - pos.x;
@@ -99,6 +98,10 @@ public class D3EventLauncher : MonoBehaviour
     private void OnDown(GameObject go)
     {
         Vector3 pos = GetCurrentPosition();
+        if(flipScreen)
+        {
+            pos.x = Screen.width - pos.x;
+        }
 
         // The target is picked once per press; Up, Drag and Click all go to this listener even if
         // the touch moves off it.

@@ -294,6 +294,9 @@ public class UICanvas : MonoBehaviour
 
     void OnDestroy()
     {
-        m_instance = null;
+        if(m_instance == this)
+        {
+            m_instance = null;
+        }
     }
 }
