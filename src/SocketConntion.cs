@@ -59,12 +59,14 @@ public class SocketConntion
     public void Recv(Socket s)
     {
         m_socket = s;
+        m_addr = s.RemoteEndPoint.ToString();
         m_recvEventArgs.AcceptSocket = m_socket;
         m_sendEventArgs.AcceptSocket = m_socket;
 
         RecvAsync();
     }
 
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
     public void Close()
     {
         if (m_socket != null)
