@@ -8,6 +8,8 @@ public abstract class WorldTest
 {
     protected WorldTest()
     {
+        // The test thread waits in RunUntil; socket and HTTP callbacks need threads of their own.
+        System.Threading.ThreadPool.SetMinThreads(8, 8);
         Engine.Reset();
     }
 
