@@ -380,7 +380,7 @@ end
         /// <summary>Answers the first result; a Lua error becomes an exception with its message.</summary>
         public object call(params object[] args)
         {
-            return Invoke(args, typeof(object));
+            return Invoke(args ?? new object[] { null }, typeof(object));
         }
 
         public object call(LuaTable self, params object[] args)
