@@ -137,11 +137,6 @@ namespace UnityEngine
     /// <summary>An operation that is done on the next frame.</summary>
     internal sealed class FrameOperation : AsyncOperation
     {
-        internal override void Tick()
-        {
-            m_progress = 1f;
-            m_isDone = true;
-        }
     }
 
     public static class PlayerPrefs

@@ -101,12 +101,6 @@ namespace UnityEngine
         }
 
         public AssetBundle assetBundle { get { return isDone ? m_bundle : null; } }
-
-        internal override void Tick()
-        {
-            m_progress = 1f;
-            m_isDone = true;
-        }
     }
 
     public class AssetBundleRequest : AsyncOperation
@@ -119,12 +113,6 @@ namespace UnityEngine
         }
 
         public Object asset { get { return isDone ? m_asset : null; } }
-
-        internal override void Tick()
-        {
-            m_progress = 1f;
-            m_isDone = true;
-        }
     }
 
     public static class Resources

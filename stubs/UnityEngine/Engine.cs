@@ -307,7 +307,8 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>An operation that a coroutine can wait for; subclasses advance in Tick each frame.</summary>
+    /// <summary>An operation that a coroutine can wait for; it advances in Tick each frame, and is
+    /// done on the next frame unless a subclass says otherwise.</summary>
     public class AsyncOperation : YieldInstruction
     {
         protected bool m_isDone;
@@ -326,6 +327,8 @@ namespace UnityEngine
 
         internal virtual void Tick()
         {
+            m_progress = 1f;
+            m_isDone = true;
         }
     }
 
