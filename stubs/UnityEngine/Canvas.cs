@@ -157,7 +157,16 @@ namespace UnityEngine.Events
         public void Invoke(T0 arg0)
         {
             foreach (UnityAction<T0> call in m_calls.ToArray())
-                call(arg0);
+            {
+                try
+                {
+                    call(arg0);
+                }
+                catch (Exception e)
+                {
+                    Debug.LogError(e);
+                }
+            }
         }
     }
 }

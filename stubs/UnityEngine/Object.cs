@@ -181,8 +181,6 @@ namespace UnityEngine
 
         public GameObject gameObject { get { return this; } }
 
-        public bool activeSelf { get { return m_active; } }
-
         public bool activeInHierarchy
         {
             get { return m_active && !m_destroyed && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); }
