@@ -1,7 +1,7 @@
 using UnityEngine;
 
-// Acts on the activity's window: the full-screen flag, the decor view's system UI flags and the
-// status bar colour.
+// Acts on the activity's window, on Android's UI thread: the full-screen flag, the decor view's
+// system UI flags and the status bar colour.
 public static class AndroidStatusBar
 {
 	public enum States
@@ -14,17 +14,22 @@ public static class AndroidStatusBar
 
 	public static States statusBarState
 	{
-		set { getWindow().Call(value == States.Hidden ? "addFlags" : "clearFlags", FLAG_FULLSCREEN); }
+		set { runOnUiThread(() => getWindow().Call(value == States.Hidden ? "addFlags" : "clearFlags", FLAG_FULLSCREEN)); }
 	}
 
 	public static int style
 	{
-		set { getWindow().Call<AndroidJavaObject>("getDecorView").Call("setSystemUiVisibility", value); }
+		set { runOnUiThread(() => getWindow().Call<AndroidJavaObject>("getDecorView").Call("setSystemUiVisibility", value)); }
 	}
 
 	public static int statusBarColor
 	{
-		set { getWindow().Call("setStatusBarColor", value); }
+		set { runOnUiThread(() => getWindow().Call("setStatusBarColor", value)); }
+	}
+
+	private static void runOnUiThread(AndroidJavaRunnable action)
+	{
+		AppUtil.GetUnityActivity().Call("runOnUiThread", action);
 	}
 
 	private static AndroidJavaObject getWindow()

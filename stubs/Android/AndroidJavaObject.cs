@@ -1,5 +1,6 @@
-// Stand-in for Unity's AndroidJavaObject and AndroidJavaClass: they find a stand-in Java class
-// (a JavaObject subclass named like the Java class) and call its methods and fields by name.
+// Stand-in for Unity's AndroidJavaObject, AndroidJavaClass and AndroidJavaRunnable: they find a
+// stand-in Java class (a JavaObject subclass named like the Java class) and call its methods and
+// fields by name; a runnable is handed to Java as it is.
 using System;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
@@ -10,6 +11,8 @@ namespace UnityEngine
     {
         public AndroidJavaException(string message) : base(message) { }
     }
+
+    public delegate void AndroidJavaRunnable();
 
     /// <summary>The base of the stand-in Java classes; their public members are the Java ones.</summary>
     public abstract class JavaObject

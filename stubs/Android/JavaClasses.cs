@@ -36,6 +36,29 @@ namespace android.app
         public void startActivity(Intent intent) { AndroidDevice.startedActivities.Add(intent.m_package); }
         public android.view.Window getWindow() { return new android.view.Window(); }
 
+        [System.ThreadStatic] static bool t_onUiThread;
+
+        /// <summary>Runs the action as the UI thread: the window and its views refuse changes made elsewhere.</summary>
+        public void runOnUiThread(AndroidJavaRunnable action)
+        {
+            bool was = t_onUiThread;
+            t_onUiThread = true;
+            try
+            {
+                action();
+            }
+            finally
+            {
+                t_onUiThread = was;
+            }
+        }
+
+        internal static void CheckUiThread()
+        {
+            if (!t_onUiThread)
+                throw new AndroidJavaException("android.view.ViewRootImpl$CalledFromWrongThreadException: Only the original thread that created a view hierarchy can touch its views.");
+        }
+
         public object getSystemService(string name)
         {
             return name == TELEPHONY_SERVICE ? new android.telephony.TelephonyManager() : null;
@@ -100,15 +123,15 @@ namespace android.view
 {
     internal class Window : JavaObject
     {
-        public void addFlags(int flags) { AndroidDevice.windowFlags |= flags; }
-        public void clearFlags(int flags) { AndroidDevice.windowFlags &= ~flags; }
-        public void setStatusBarColor(int color) { AndroidDevice.statusBarColor = color; }
+        public void addFlags(int flags) { android.app.Activity.CheckUiThread(); AndroidDevice.windowFlags |= flags; }
+        public void clearFlags(int flags) { android.app.Activity.CheckUiThread(); AndroidDevice.windowFlags &= ~flags; }
+        public void setStatusBarColor(int color) { android.app.Activity.CheckUiThread(); AndroidDevice.statusBarColor = color; }
         public View getDecorView() { return new View(); }
     }
 
     internal class View : JavaObject
     {
-        public void setSystemUiVisibility(int visibility) { AndroidDevice.systemUiVisibility = visibility; }
+        public void setSystemUiVisibility(int visibility) { android.app.Activity.CheckUiThread(); AndroidDevice.systemUiVisibility = visibility; }
     }
 }
 
