@@ -234,7 +234,7 @@ public class FileUtil : ScriptableObject
         {
             for (int i = 0; i < dis.Length; i++)
             {
-                ForeachDir(dis[i].FullName, onFound, onFinish);
+                ForeachDir(dis[i].FullName, onFound, null);
             }
         }
 

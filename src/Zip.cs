@@ -33,9 +33,7 @@ public class Zip
         {
             ZipedFile += ".zip";
         }
-        // Only backslash separators are searched for, so a path using forward slashes skips
-        // creating the parent folder.
-        int zipPathEnd = ZipedFile.LastIndexOf("\\");
+        int zipPathEnd = ZipedFile.LastIndexOfAny(new char[] { '\\', '/' });
         if (zipPathEnd > 0)
         {
             string zipPath = ZipedFile.Substring(0, zipPathEnd);
@@ -45,9 +43,7 @@ public class Zip
             }
         }
 
-        // The entry name is the text after the last backslash; with forward-slash paths the whole
-        // source path becomes the entry name.
-        string fileName = FileToZip.Substring(FileToZip.LastIndexOf('\\') + 1);
+        string fileName = FileToZip.Substring(FileToZip.LastIndexOfAny(new char[] { '\\', '/' }) + 1);
         FileStream fs = new FileStream(FileToZip, FileMode.Open, FileAccess.Read);
         FileStream zip = File.Create(ZipedFile);
 
@@ -96,11 +92,8 @@ public class Zip
         }
         if (ZipedFile == string.Empty)
         {
-            // With no target given, the zip is written beside the folder as
-            // "<parent>\<folder>.zip"; a folder path without a backslash makes Substring throw
-            // before the try.
-            ZipedFile = DirToZip.Substring(DirToZip.LastIndexOf("\\") + 1);
-            ZipedFile = DirToZip.Substring(0, DirToZip.LastIndexOf("\\")) + "\\" + ZipedFile + ".zip";
+            // With no target given, the zip is written beside the folder as "<folder>.zip".
+            ZipedFile = DirToZip.TrimEnd('\\', '/') + ".zip";
         }
         try
         {

@@ -179,11 +179,10 @@ public class JsonObject
 	public float ReadFloat(string key, float def)
 	{
 		JsonData data = GetJsonData(m_data, key);
-		// Integer literals such as 3 parse as int, not double, so they return the default.
-		if (IsEmptyJsonData(data) || !data.IsDouble) {
+		if (IsEmptyJsonData(data) || !(data.IsDouble || data.IsInt || data.IsLong)) {
 			return def;
 		}
-		double temp = (double)data;
+		double temp = data.IsInt ? (int)data : data.IsLong ? (long)data : (double)data;
 		return (float)temp;
 	}
 

@@ -83,7 +83,7 @@ public class DataTests : WorldTest
         Assert.Equal((4294967295u, 705032704u, 7u), (j.ReadUint("i", 0), j.ReadUint("l", 0), j.ReadUint("f", 7)));
         Assert.Equal((-1L, 5000000000L, 7L), (j.ReadLong("i", 0), j.ReadLong("l", 0), j.ReadLong("b", 7)));
         Assert.Equal((5000000000UL, 2UL, 7UL), (j.ReadUlong("l", 0), j.ReadUlong("f", 0), j.ReadUlong("b", 7)));
-        Assert.Equal((1.5f, 7f), (j.ReadFloat("f", 0), j.ReadFloat("i", 7)));
+        Assert.Equal((1.5f, -1f, 5000000000f, 7f), (j.ReadFloat("f", 0), j.ReadFloat("i", 7), j.ReadFloat("l", 0), j.ReadFloat("b", 7)));
         Assert.Equal(11, j.ReadArray("a")[1].ReadInt("k", 0) + j.ReadObject("x").ReadInt("k", 9));
         Assert.Equal(4, j.ReadObject("o").ReadObjectFromPath("p").ReadArray("q").Length + j.ReadArrayFromPath("o/p/q").Length);
         Assert.Null(j.ReadArray("o") ?? j.ReadArray("x") ?? j.ReadArrayFromPath("o/p") ?? j.ReadArrayFromPath("o/x/q"));

@@ -22,8 +22,9 @@ public class FileTests : WorldTest
         Assert.Equal("YWJjYWJj", FileToBase64(b) + ImageToBase64(b));
         Assert.True(Base64ToFile("aGV5IQ==", P("d/c.txt")));
         long found = 0;
-        Assert.True(ForeachDir(P("d"), (n, s) => found += s, null));
-        Assert.Equal((9L, 9L), (found, GetDirByteSize(P("d"))));
+        string ends = "";
+        Assert.True(ForeachDir(P("d"), (n, s) => found += s, () => ends += found + ";"));
+        Assert.Equal((9L, 9L, "9;"), (found, GetDirByteSize(P("d")), ends));
         Assert.Equal("sub", GetLastFolderFormPath(a));
         Assert.True(DeleteFile(a) && !ExistsFile(a));
         Assert.True(CleanDir(P("d")) && Directory.GetFileSystemEntries(P("d")).Length == 0);
@@ -58,6 +59,10 @@ public class FileTests : WorldTest
         Assert.True(CompressDir(P("d"), P("pack.zip"), 5) && UncompressFile(P("pack.zip"), ""));
         Assert.True(File.Exists(P("pack/sub/y")) && !File.Exists(P("pack/x.meta")));
         Assert.True(UncompressBytes(File.ReadAllBytes(P("pack.zip")), P("a/")) && File.Exists(P("a/sub/y")));
+        Assert.True(CompressDir(P("d"), "", 5) && File.Exists(P("d.zip")));
+        File.WriteAllText(P("notes.txt"), "n");
+        Assert.True(CompressFile(P("notes.txt"), P("new/n.zip"), 5) && UncompressFile(P("new/n.zip"), P("out")));
+        Assert.True(File.Exists(P("out/notes.txt")));
     }
 
     [Fact]
