@@ -28,11 +28,7 @@ namespace cctween
 		{
 			base.startWithTarget(pTarget);
 
-			// Renderers are gathered only on the first start; later starts reuse the same list.
-			if (m_renders == null)
-			{
-				m_renders = pTarget.GetComponentsInChildren<Renderer> ();
-			}
+			m_renders = pTarget.GetComponentsInChildren<Renderer> ();
 
 			alpha = m_startAlpha;
 		}

@@ -29,21 +29,16 @@ namespace cctween
 		{
 			base.startWithTarget(pTarget);
 
-			if (m_renders == null)
+			if (m_includeChild) 
 			{
-				// The renderer list is built on the first start only, so includeChild has no
-				// effect on later starts.
-				if (m_includeChild) 
-				{
-					m_renders = pTarget.GetComponentsInChildren<CanvasRenderer>();
-				} 
-				else 
-				{
-					// Without children only the target's own renderer is used; it may be null, and
-					// the setter skips null entries.
-					m_renders = new CanvasRenderer[1];
-					m_renders [0] = pTarget.GetComponent<CanvasRenderer>();
-				}
+				m_renders = pTarget.GetComponentsInChildren<CanvasRenderer>();
+			} 
+			else 
+			{
+				// Without children only the target's own renderer is used; it may be null, and
+				// the setter skips null entries.
+				m_renders = new CanvasRenderer[1];
+				m_renders [0] = pTarget.GetComponent<CanvasRenderer>();
 			}
 
 			alpha = m_startAlpha;

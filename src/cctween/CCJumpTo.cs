@@ -4,6 +4,8 @@ namespace cctween
 {
 	public class CCJumpTo : CCJumpBy
 	{
+		protected Vector3 m_endPosition;
+
 		public CCJumpTo() { }
 		public static CCJumpTo create(float duration, Vector3 position, float height, uint jumps)
 		{
@@ -13,6 +15,7 @@ namespace cctween
 		{
 			CCJumpTo jumpTo = new CCJumpTo();
 			jumpTo.initWithDuration(duration, position, height, jumps, posType);
+			jumpTo.m_endPosition = position;
 
 			return jumpTo;
 		}
@@ -20,9 +23,9 @@ namespace cctween
 		public override void startWithTarget(GameObject pTarget)
 		{
 			base.startWithTarget(pTarget);
-			// Turns the absolute target into an offset from the start position, so the relative
-			// jump lands on the given position.
-			m_delta = m_delta - m_startPosition;
+			// Takes the offset from the start position on each start, so the relative jump lands
+			// on the given position.
+			m_delta = m_endPosition - m_startPosition;
 		}
 	}
 }

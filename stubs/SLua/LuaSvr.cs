@@ -196,6 +196,7 @@ end
         internal LuaState()
         {
             L = new Lua(true);
+            L.Encoding = System.Text.Encoding.UTF8;
             L.LoadString(Prelude, "slua");
             L.PushCopy((int)LuaRegistry.Index);
             L.PushCFunction(s_log);

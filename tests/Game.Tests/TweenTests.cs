@@ -38,12 +38,17 @@ public class TweenTests : WorldTest
     {
         var go = new GameObject("jumper");
         go.transform.localPosition = new Vector3(2, 0, 0);
-        CCActionManager.runAction(go, CCJumpTo.create(1, new Vector3(10, 0, 0), 3, 2));
+        CCJumpTo jump = CCJumpTo.create(1, new Vector3(10, 0, 0), 3, 2);
+        CCActionManager.runAction(go, jump);
         Frames(15);
         Near(new Vector3(4, 3, 0), go.transform.localPosition);
         Frames(30);
         Near(new Vector3(8, 3, 0), go.transform.localPosition);
         Frames(16);
+        Near(new Vector3(10, 0, 0), go.transform.localPosition);
+        go.transform.localPosition = new Vector3(2, 0, 0);
+        CCActionManager.runAction(go, jump);
+        Frames(61);
         Near(new Vector3(10, 0, 0), go.transform.localPosition);
     }
 
@@ -86,7 +91,8 @@ public class TweenTests : WorldTest
         child.transform.SetParent(parent.transform);
         var skipped = new GameObject("skipped").AddComponent<Image>();
         skipped.transform.SetParent(alone.transform);
-        CCActionManager.runAction(alone.gameObject, CCAlphaTo.create(1, 1, 0, false));
+        CCAlphaTo fade = CCAlphaTo.create(1, 1, 0, false);
+        CCActionManager.runAction(alone.gameObject, fade);
         CCActionManager.runAction(parent.gameObject, CCAlphaTo.create(1, 1, 0, true));
         Frames(15);
         Assert.Equal(0.75f, alone.GetComponent<CanvasRenderer>().GetAlpha(), 2);
@@ -95,6 +101,11 @@ public class TweenTests : WorldTest
         Assert.Equal(0f, parent.GetComponent<CanvasRenderer>().GetAlpha(), 2);
         Assert.Equal(0f, child.GetComponent<CanvasRenderer>().GetAlpha(), 2);
         Assert.Equal(1f, skipped.GetComponent<CanvasRenderer>().GetAlpha(), 2);
+        var other = new GameObject("other").AddComponent<Image>();
+        CCActionManager.runAction(other.gameObject, fade);
+        Frames(61);
+        Assert.Equal(0f, other.GetComponent<CanvasRenderer>().GetAlpha(), 2);
+        Assert.Equal(0f, alone.GetComponent<CanvasRenderer>().GetAlpha(), 2);
     }
 
     [Fact]
@@ -104,11 +115,17 @@ public class TweenTests : WorldTest
         root.materials = new[] { root.material, new Material(root.material) };
         var child = new GameObject("child").AddComponent<Renderer>();
         child.transform.SetParent(root.transform);
-        CCActionManager.runAction(root.gameObject, CC3DAlphaTo.create(1, 1, 0.5f));
+        CC3DAlphaTo fade = CC3DAlphaTo.create(1, 1, 0.5f);
+        CCActionManager.runAction(root.gameObject, fade);
         Frames(61);
         Assert.Equal(0.5f, root.materials[0].color.a, 2);
         Assert.Equal(0.5f, root.materials[1].color.a, 2);
         Assert.Equal(0.5f, child.material.color.a, 2);
+        var other = new GameObject("other").AddComponent<Renderer>();
+        CCActionManager.runAction(other.gameObject, fade);
+        Frames(61);
+        Assert.Equal(0.5f, other.material.color.a, 2);
+        Assert.Equal(0.5f, root.material.color.a, 2);
     }
 
     [Fact]
