@@ -49,14 +49,12 @@ public class UICanvas : MonoBehaviour
             // and the result is 1080x2400.
             if(instance.m_canvasScaler.matchWidthOrHeight == 0.0f)
             {
-                float s = instance.m_canvasScaler.referenceResolution.x / Screen.width;
-                int h = Mathf.CeilToInt(Screen.height * s);
+                int h = Mathf.CeilToInt(Screen.height * instance.m_canvasScaler.referenceResolution.x / Screen.width);
                 return new Vector2(instance.m_canvasScaler.referenceResolution.x, h);
             }
             else if(instance.m_canvasScaler.matchWidthOrHeight == 1.0f)
             {
-                float s = instance.m_canvasScaler.referenceResolution.y / Screen.height;
-                int w = Mathf.CeilToInt(Screen.width * s);
+                int w = Mathf.CeilToInt(Screen.width * instance.m_canvasScaler.referenceResolution.y / Screen.height);
                 return new Vector2(w, instance.m_canvasScaler.referenceResolution.y);
             }
             else

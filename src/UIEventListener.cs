@@ -90,6 +90,7 @@ public class UIEventListener : MonoBehaviour, IEventSystemHandler, IPointerDownH
 
     public virtual void OnPointerUp(PointerEventData eventData)
     {
+        m_upPos = GetCurrentPosition();
         // When nested in a scroll view the up event is not handled here; Update reports it once
         // the last touch ends instead.
         if(compatibleScrollParent)
@@ -97,7 +98,6 @@ public class UIEventListener : MonoBehaviour, IEventSystemHandler, IPointerDownH
             return;
         }
         m_bDown = false;
-        m_upPos = GetCurrentPosition();
         if (onUp != null)
         {
             onUp(this.gameObject);
@@ -114,7 +114,6 @@ public class UIEventListener : MonoBehaviour, IEventSystemHandler, IPointerDownH
                 m_bDown = false;
                 if(compatibleScrollParent)
                 {
-                    m_upPos = GetCurrentPosition();
                     if (onUp != null)
                     {
                         onUp(this.gameObject);

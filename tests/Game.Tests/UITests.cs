@@ -90,9 +90,9 @@ public class UITests : WorldTest
         l.compatibleScrollParent = true;
         EventSystem.Press(new Vector2(540, 960));
         EventSystem.Release(new Vector2(540, 960));
-        Assert.Equal("down:btn ", log);
+        Assert.Equal("down:btn click:btn ", log);
         Frames(1);
-        Assert.Equal("down:btn up:btn ", log);
+        Assert.Equal("down:btn click:btn up:btn ", log);
 
         log = "";
         EventSystem.Press(new Vector2(540, 960));
@@ -232,6 +232,13 @@ public class UITests : WorldTest
         Assert.Equal(new Vector2(1080, 1440), UICanvas.size);
         scaler.matchWidthOrHeight = 1;
         Assert.Equal(new Vector2(1440, 1920), UICanvas.size);
+        Screen.height = 1600;
+        Assert.Equal(new Vector2(864, 1920), UICanvas.size);
+        Screen.width = 900;
+        scaler.matchWidthOrHeight = 0;
+        Assert.Equal(new Vector2(1080, 1920), UICanvas.size);
+        Screen.width = 720;
+        Screen.height = 960;
         scaler.matchWidthOrHeight = 0.5f;
         Assert.Equal(new Vector2(720, 960), UICanvas.size);
         Assert.Equal(new Vector2(1080, 1920), UICanvas.designSize);
@@ -362,5 +369,13 @@ public class UITests : WorldTest
         Swipe(540, 1600, 40, 10, 1);
         Assert.Equal(new Vector2(40, 0), parent.content.anchoredPosition);
         Assert.Equal(new Vector2(40, 50), child.content.anchoredPosition);
+
+        var pv = outer.gameObject.AddComponent<PageView>();
+        pv.m_ScrollView = view;
+        view.itemSize = new Vector2(600, 600);
+        view.numItems = 3;
+        Swipe(540, 960, -40, 5, 2);
+        Frames(61);
+        Assert.Equal(-600, view.content.anchoredPosition.x);
     }
 }

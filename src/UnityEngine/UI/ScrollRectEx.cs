@@ -47,7 +47,10 @@ namespace UnityEngine.UI
 
 				if(m_parentView.motionType == dragDir)
 				{
-					m_parentView.OnBeginDrag(eventData);
+					foreach(IBeginDragHandler handler in m_parentView.GetComponents<IBeginDragHandler>())
+					{
+						handler.OnBeginDrag(eventData);
+					}
 					m_triggerParent = true;
 					return;
 				}
@@ -99,7 +102,10 @@ namespace UnityEngine.UI
 			{
 				if(m_parentView != null)
 				{
-					m_parentView.OnEndDrag(eventData);
+					foreach(IEndDragHandler handler in m_parentView.GetComponents<IEndDragHandler>())
+					{
+						handler.OnEndDrag(eventData);
+					}
 					return;
 				}
 				if(m_parentRect != null)
