@@ -20,6 +20,7 @@ public class JPushSdk : MonoBehaviour
 		{
 			GameObject obj = new GameObject("JPushSdk");
 			_instance = obj.AddComponent<JPushSdk>();
+			DontDestroyOnLoad(obj);
 		}
 	}
 

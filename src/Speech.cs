@@ -164,6 +164,10 @@ public partial class Speech : MonoBehaviour
         {
             yield return null;
         }
+        if (token == null)
+        {
+            yield break;
+        }
 
         status = Status.request_asr;
         var uri = string.Format("https://vop.baidu.com/server_api?dev_pid={0}&cuid={1}&token={2}",pid, SystemInfo.deviceUniqueIdentifier, token.access_token);

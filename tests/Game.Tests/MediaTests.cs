@@ -217,6 +217,12 @@ public class MediaTests : WorldTest
             Speech speech = MakeSpeech();
             Until(() => Debug.errors.Contains("BaiduSpeechRecog : get token failed !!!"));
             MapSpeechHosts(server);
+            speech.SecretKey = "wrong";
+            speech.StartASR(new byte[2], t => { });
+            Until(() => Debug.errors.Count > 1);
+            Frames(3);
+            Assert.False(speech.IsRecoging());
+            speech.SecretKey = "secret";
 
             string none = "unset";
             speech.StartASR(null, t => none = t);
@@ -234,7 +240,7 @@ public class MediaTests : WorldTest
             Assert.Null(none);
             Frames(5);
             Assert.False(stopped);
-            Assert.Single(Debug.errors);
+            Assert.Equal(new[] { "BaiduSpeechRecog : get token failed !!!", "BaiduSpeechRecog : get token failed !!!" }, Debug.errors);
         }
     }
 

@@ -128,6 +128,9 @@ public class PlatformTests : WorldTest
         var got = new List<string>();
         JPushSdk.Init(m => got.Add("msg:" + m));
         JPushSdk.Init(m => got.Add("msg2:" + m));
+        UnityEngine.SceneManagement.SceneManager.RegisterScene("next", () => { });
+        UnityUtil.LoadScene("next");
+        Frames(1);
         UnityPlayer.UnitySendMessage("JPushSdk", "OnReceiveMessage", "{\"a\":1}");
         JPushSdk.RequestRegistrationId(id => got.Add("id:" + id));
         Send("JPushSdk", "OnGetRegistrationId", "OnGetRegistrationId");
