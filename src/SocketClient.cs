@@ -27,7 +27,7 @@ public class SocketClient : MonoBehaviour
         ConnectEvent[] events = m_updateAgency.GetComponents<ConnectEvent>();
         for (int i = 0; i < events.Length; ++i)
         {
-            if (events[i].addr == addr)
+            if (events[i].addr == addr && events[i].enabled)
             {
                 return;
             }

@@ -10,7 +10,7 @@ public class SocketConntion
     private string m_addr = string.Empty;
     private Socket m_socket;
     private byte[] m_recvBuffer = new byte[4096];
-    private static Queue<SocketWriter> m_sendPackageQueue = new Queue<SocketWriter>();
+    private Queue<SocketWriter> m_sendPackageQueue = new Queue<SocketWriter>();
     private Queue<SocketReader> m_recvPackageQueue = new Queue<SocketReader>();
     private SocketReader m_curRecvPackage = null;
 
@@ -18,6 +18,7 @@ public class SocketConntion
     private SocketAsyncEventArgs m_sendEventArgs = new SocketAsyncEventArgs();
 
     private int m_sendBufferIndex = 0;
+    private bool m_sending = false;
 
     public SocketConntion()
     {
@@ -41,9 +42,10 @@ public class SocketConntion
         }
     }
 
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
     public void Send(SocketWriter pkg)
     {
-        if (m_sendEventArgs.AcceptSocket == null || !m_sendEventArgs.AcceptSocket.Connected)
+        if (m_sendEventArgs == null || m_sendEventArgs.AcceptSocket == null || !m_sendEventArgs.AcceptSocket.Connected)
         {
             return;
         }
@@ -52,7 +54,10 @@ public class SocketConntion
         {
             pkg.BuildHead();
             m_sendPackageQueue.Enqueue(pkg);
-            SendFristPackage();
+            if (!m_sending)
+            {
+                SendFristPackage();
+            }
         }
     }
 
@@ -122,6 +127,7 @@ public class SocketConntion
 
     private void SendFristPackage()
     {
+        m_sending = m_sendPackageQueue.Count > 0;
         if (m_sendPackageQueue.Count == 0)
         {
             return;
@@ -136,6 +142,7 @@ public class SocketConntion
         }
     }
 
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
     private void OnSendCompleted(object sender, SocketAsyncEventArgs e)
     {
         if (e.SocketError != SocketError.Success)

@@ -71,11 +71,8 @@ public class SocketReader
                 _protocolID = BitConverter.ToUInt16(_headBytes, 7);
 
                 _errorCode = _headBytes[9];
-                if (_pkgSize > 0)
-                {
-                    _dataBytes = new byte[0];
-                    _index = 0;
-                }
+                _dataBytes = new byte[0];
+                _index = 0;
                 _headBytes = null;
             }
         }
@@ -108,7 +105,7 @@ public class SocketReader
 
     public bool IsInputComplete()
     {
-        if(_pkgSize > 0 && _index == _pkgSize)
+        if(_dataBytes != null && _index == _pkgSize)
         {
             return true;
         }
@@ -562,7 +559,7 @@ public class SocketWriter
 
     public void WriteBytes(byte[] val)
     {
-        if (val == null || val.Length == 0)
+        if (val == null)
         {
             return;
         }
