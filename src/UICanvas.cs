@@ -45,7 +45,7 @@ public class UICanvas : MonoBehaviour
             }
             // The result follows the CanvasScaler screen size only when the match is exactly 0
             // (width) or exactly 1 (height); any value in between falls back to raw screen pixels.
-            // For example, with reference 1080x1920 on a 720x1600 screen matching width, s = 1.5
+            // For example, with reference 1080x1920 on a 720x1600 screen matching width, the scale is 1.5
             // and the result is 1080x2400.
             if(instance.m_canvasScaler.matchWidthOrHeight == 0.0f)
             {
