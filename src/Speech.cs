@@ -149,6 +149,7 @@ public partial class Speech : MonoBehaviour
             status = Status.none;
             Debug.LogError("BaiduSpeechRecog : get token failed !!!");
         }
+        www.Dispose();
     }
 
     private UnityWebRequest wwwASR;
@@ -166,15 +167,17 @@ public partial class Speech : MonoBehaviour
         }
         if (token == null)
         {
+            if (callback != null)
+            {
+                callback(new AsrData());
+            }
             yield break;
         }
 
         status = Status.request_asr;
         var uri = string.Format("https://vop.baidu.com/server_api?dev_pid={0}&cuid={1}&token={2}",pid, SystemInfo.deviceUniqueIdentifier, token.access_token);
-        var form = new WWWForm();
-        form.AddBinaryData("audio", data);
         {
-            wwwASR = UnityWebRequest.Post(uri, form);
+            wwwASR = new UnityWebRequest(uri, "POST", new DownloadHandlerBuffer(), new UploadHandlerRaw(data));
             wwwASR.SetRequestHeader("Content-Type", "audio/pcm;rate=16000");
             yield return wwwASR.SendWebRequest();
         }
@@ -184,6 +187,7 @@ public partial class Speech : MonoBehaviour
             if (string.IsNullOrEmpty(wwwASR.error))
             {
                 var asr = JsonUtility.FromJson<AsrData>(wwwASR.downloadHandler.text);
+                wwwASR.Dispose();
                 wwwASR = null;
                 {
                     status = Status.request_asr_success;
@@ -197,6 +201,12 @@ public partial class Speech : MonoBehaviour
             {
                 status = Status.request_asr_failed;
                 Debug.LogError(wwwASR.error);
+                wwwASR.Dispose();
+                wwwASR = null;
+                if (callback != null)
+                {
+                    callback(new AsrData());
+                }
             }
         }
     }

@@ -58,6 +58,10 @@ public class WxSdk : MonoBehaviour
 		catch (Exception e)
 		{
 			UnityEngine.Debug.LogError("调用WxSdk.OAuth失败：" + e);
+			if (callback != null)
+			{
+				callback(false, e.Message);
+			}
 		}
 	}
 
@@ -172,6 +176,10 @@ public class WxSdk : MonoBehaviour
 		catch (Exception e)
 		{
 			UnityEngine.Debug.LogError("调用WxSdk.SendWebToMoment失败：" + e);
+			if (callback != null)
+			{
+				callback(false);
+			}
 		}
 	}
 
@@ -192,6 +200,10 @@ public class WxSdk : MonoBehaviour
 		catch (Exception e)
 		{
 			UnityEngine.Debug.LogError("调用WxSdk.SendWebToChat失败：" + e);
+			if (callback != null)
+			{
+				callback(false);
+			}
 		}
 	}
 

@@ -150,9 +150,9 @@ namespace Servers
             return 200;
         }
 
-        /// <summary>The recognition request: 16-bit PCM (raw, or the first part of a multipart form)
-        /// answered with its length in seconds and its peak sample, ending in "，" as the service ends a
-        /// sentence; no audio, no result.</summary>
+        /// <summary>The recognition request: its body is the 16-bit PCM, answered with its length in
+        /// seconds and its peak sample, ending in "，" as the service ends a sentence; no audio, no
+        /// result.</summary>
         int Recognize(HttpListenerRequest req, out byte[] body)
         {
             string token = req.QueryString["token"];
@@ -168,7 +168,7 @@ namespace Servers
             }
             var raw = new MemoryStream();
             req.InputStream.CopyTo(raw);
-            byte[] pcm = Audio(raw.ToArray());
+            byte[] pcm = raw.ToArray();
             int rate = 16000;
             string type = req.ContentType ?? string.Empty;
             int at = type.IndexOf("rate=", StringComparison.Ordinal);
@@ -181,17 +181,6 @@ namespace Servers
             string[] result = samples == 0 ? new string[0] : new[] { string.Format("{0:0.00} s peak {1}，", (double)samples / Math.Max(rate, 1), peak) };
             body = Json(new { err_no = 0, err_msg = "success.", sn = sn.ToString(), result = result });
             return 200;
-        }
-
-        static byte[] Audio(byte[] raw)
-        {
-            string s = Encoding.Latin1.GetString(raw);
-            if (!s.StartsWith("--"))
-                return raw;
-            string boundary = "\r\n" + s.Substring(0, s.IndexOf("\r\n", StringComparison.Ordinal));
-            int start = s.IndexOf("\r\n\r\n", StringComparison.Ordinal) + 4;
-            int end = s.IndexOf(boundary, start, StringComparison.Ordinal);
-            return Encoding.Latin1.GetBytes(s.Substring(start, end - start));
         }
 
         static string Hash(string text)

@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityWebRequest, DownloadHandler and WWWForm: files read from disk, http(s)
+// Stand-in for Unity's UnityWebRequest, DownloadHandler and UploadHandler: files read from disk, http(s)
 // through HttpClient on a background task, host names sent to loopback addresses by a host map.
 using System;
 using System.Collections.Generic;
@@ -40,6 +40,12 @@ namespace UnityEngine.Networking
             downloadHandler = new DownloadHandler();
         }
 
+        public UnityWebRequest(string url, string method, DownloadHandler downloadHandler, UploadHandler uploadHandler)
+            : this(url, method, uploadHandler == null ? null : uploadHandler.m_data)
+        {
+            this.downloadHandler = downloadHandler;
+        }
+
         /// <summary>Host hook: sends requests for a host name to a loopback base address such as
         /// "http://127.0.0.1:8080", as a hosts file would. Other hosts than loopback fail to resolve.</summary>
         public static void MapHost(string host, string baseUrl)
@@ -55,13 +61,6 @@ namespace UnityEngine.Networking
         public static UnityWebRequest Get(string uri)
         {
             return new UnityWebRequest(uri, "GET", null);
-        }
-
-        public static UnityWebRequest Post(string uri, WWWForm formData)
-        {
-            var req = new UnityWebRequest(uri, "POST", formData.data);
-            req.m_headers["Content-Type"] = formData.contentType;
-            return req;
         }
 
         public void SetRequestHeader(string name, string value)
@@ -219,37 +218,22 @@ namespace UnityEngine.Networking
 
         public string text { get { return m_data == null ? null : Encoding.UTF8.GetString(m_data); } }
     }
-}
 
-namespace UnityEngine
-{
-    /// <summary>Form data posted as multipart/form-data, as Unity sends a form with binary fields.</summary>
-    public class WWWForm
+    public class DownloadHandlerBuffer : DownloadHandler
     {
-        readonly string m_boundary = Guid.NewGuid().ToString("N");
-        readonly MemoryStream m_body = new MemoryStream();
+    }
 
-        public void AddBinaryData(string fieldName, byte[] contents)
+    public class UploadHandler
+    {
+        internal byte[] m_data;
+    }
+
+    /// <summary>The request body, sent as given.</summary>
+    public class UploadHandlerRaw : UploadHandler
+    {
+        public UploadHandlerRaw(byte[] data)
         {
-            string head = string.Format("--{0}\r\nContent-Disposition: form-data; name=\"{1}\"; filename=\"file.dat\"\r\nContent-Type: application/octet-stream\r\n\r\n", m_boundary, fieldName);
-            byte[] h = Encoding.UTF8.GetBytes(head);
-            m_body.Write(h, 0, h.Length);
-            m_body.Write(contents, 0, contents.Length);
-            m_body.Write(new byte[] { 13, 10 }, 0, 2);
-        }
-
-        internal string contentType { get { return "multipart/form-data; boundary=" + m_boundary; } }
-
-        internal byte[] data
-        {
-            get
-            {
-                byte[] end = Encoding.UTF8.GetBytes("--" + m_boundary + "--\r\n");
-                var all = new MemoryStream();
-                m_body.WriteTo(all);
-                all.Write(end, 0, end.Length);
-                return all.ToArray();
-            }
+            m_data = data;
         }
     }
 }

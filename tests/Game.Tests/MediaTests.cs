@@ -206,6 +206,13 @@ public class MediaTests : WorldTest
             Assert.Equal("0.50 s peak 1000", text);
             Assert.False(speech.IsRecoging());
             Assert.Empty(Debug.errors);
+
+            server.Stop();
+            text = "unset";
+            speech.StartASR(pcm, t => text = t);
+            Until(() => text != "unset");
+            Assert.Null(text);
+            Assert.Equal(new[] { "Cannot connect to destination host" }, Debug.errors);
         }
     }
 
@@ -218,13 +225,14 @@ public class MediaTests : WorldTest
             Until(() => Debug.errors.Contains("BaiduSpeechRecog : get token failed !!!"));
             MapSpeechHosts(server);
             speech.SecretKey = "wrong";
-            speech.StartASR(new byte[2], t => { });
-            Until(() => Debug.errors.Count > 1);
-            Frames(3);
+            string none = "unset";
+            speech.StartASR(new byte[2], t => none = t);
+            Until(() => none != "unset");
+            Assert.Null(none);
             Assert.False(speech.IsRecoging());
             speech.SecretKey = "secret";
 
-            string none = "unset";
+            none = "unset";
             speech.StartASR(null, t => none = t);
             Assert.Equal("", none);
 
