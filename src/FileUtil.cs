@@ -124,7 +124,7 @@ public class FileUtil : ScriptableObject
             return string.Empty;
         }
 
-        FileStream fs = new FileStream(fullPath, FileMode.Open);
+        FileStream fs = new FileStream(fullPath, FileMode.Open, FileAccess.Read);
         byte[] bytes = new byte[fs.Length];
         fs.Seek(0, SeekOrigin.Begin);
         fs.Read(bytes, 0, bytes.Length);
@@ -169,7 +169,7 @@ public class FileUtil : ScriptableObject
             return string.Empty;
         }
 
-        FileStream fs = new FileStream(fullPath, FileMode.Open);
+        FileStream fs = new FileStream(fullPath, FileMode.Open, FileAccess.Read);
         byte[] bytes = new byte[fs.Length];
         fs.Seek(0, SeekOrigin.Begin);
         fs.Read(bytes, 0, bytes.Length);
@@ -333,6 +333,10 @@ public class FileUtil : ScriptableObject
         }
         // 取得倒数第二个/的索引
         int start = path.LastIndexOf("/");
+        if (start < 0)
+        {
+            return string.Empty;
+        }
         // 倒数字符串
         string right1 = path.Substring(0, start);
         // 取得倒数第三个/的索引

@@ -61,8 +61,14 @@ public class XmlObject
         XmlObject xmlObj = new XmlObject();
         xmlObj.xmlDoc = new XmlDocument();
         xmlObj.xmlDoc.XmlResolver = null;
-        xmlObj.xmlDoc.Load(stream);
-        stream.Close();
+        try
+        {
+            xmlObj.xmlDoc.Load(stream);
+        }
+        finally
+        {
+            stream.Close();
+        }
         stream = null;
 
         return xmlObj;
@@ -181,9 +187,7 @@ public class XmlObject
 
         try
         {
-            // Parses with the current culture, so "1.5" may fail under a culture that uses a comma
-            // decimal separator.
-            return float.Parse(_curNode.Attributes[key].Value);
+            return float.Parse(_curNode.Attributes[key].Value, System.Globalization.CultureInfo.InvariantCulture);
         }
         catch (System.Exception)
         {
@@ -232,7 +236,7 @@ public class XmlObject
 
         try
         {
-            return float.Parse(_curNode.Value);
+            return float.Parse(_curNode.Value, System.Globalization.CultureInfo.InvariantCulture);
         }
         catch (System.Exception)
         {

@@ -51,8 +51,14 @@ public class XmlUtil
         sreader.Seek(0, SeekOrigin.Begin);
         XmlDocument doc = new XmlDocument();
         doc.XmlResolver = null;
-        doc.Load(sreader);
-        sreader.Close();
+        try
+        {
+            doc.Load(sreader);
+        }
+        finally
+        {
+            sreader.Close();
+        }
         sreader = null;
         return doc;
     }
@@ -126,9 +132,7 @@ public class XmlUtil
     {
         try
         {
-            // float.Parse follows the current culture, so a value like "1.5" may fail to parse and
-            // return def under a comma-decimal locale.
-            float value = float.Parse(node.Attributes[key].Value);
+            float value = float.Parse(node.Attributes[key].Value, System.Globalization.CultureInfo.InvariantCulture);
             return value;
         }
         catch (Exception e)

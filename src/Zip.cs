@@ -45,7 +45,17 @@ public class Zip
 
         string fileName = FileToZip.Substring(FileToZip.LastIndexOfAny(new char[] { '\\', '/' }) + 1);
         FileStream fs = new FileStream(FileToZip, FileMode.Open, FileAccess.Read);
-        FileStream zip = File.Create(ZipedFile);
+        FileStream zip;
+        try
+        {
+            zip = File.Create(ZipedFile);
+        }
+        catch (Exception ex)
+        {
+            fs.Close();
+            Debug.LogError(ex.Message);
+            return false;
+        }
 
         ZipOutputStream zop = new ZipOutputStream(zip);
         ZipEntry entry = new ZipEntry(fileName);  

@@ -100,11 +100,9 @@ public class JsonObject
 	public string ReadString(string key, string def )
 	{
 		JsonData data = GetJsonData(m_data, key);
-		if (IsEmptyJsonData(data)) {
+		if (IsEmptyJsonData(data) || !data.IsString) {
 			return def;
 		}
-		// No type check here, so a number or boolean under the key reaches the string cast instead
-		// of the default.
 		return (string)data;
 	}
 	public bool ReadBool(string key, bool def)
@@ -188,12 +186,12 @@ public class JsonObject
 
 	static LitJson.JsonData GetJsonData(LitJson.JsonData json_data, string key)
 	{
-		if (IsEmptyJsonData(json_data)) {
+		if (IsEmptyJsonData(json_data) || !json_data.IsObject) {
 			return null;
 		}
 		LitJson.JsonData result = null;
-		// Keys is only valid on object nodes; arrays, scalars and null children have no key
-		// lookup, so a missing key yields null rather than throwing.
+		// Keys is only valid on object nodes; arrays and scalars have no key lookup and yield
+		// null above.
 		ICollection<string> all_keys = json_data.Keys;
 		if (null != all_keys && all_keys.Contains (key)) {
 			result = json_data [key];

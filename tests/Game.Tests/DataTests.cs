@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Xml;
@@ -29,6 +30,28 @@ public class DataTests : WorldTest
         Assert.True(o.NextChild() && o.ReadIntValue(0) == 7 && o.ReadStrValue(null) == "7" && !o.NextChild());
         Assert.True(o.SelectNode("root/item[2]/text()") && o.ReadFloatValue(0) == 2.5f && o.ReadIntValue(1) == 1);
         Assert.Null(XmlObject.FromBytes(Encoding.UTF8.GetBytes("<root>")) ?? XmlObject.FromPersistentPath("no") ?? XmlObject.FromResourcesPath("no", 0));
+    }
+
+    [Fact]
+    public void XmlFloatsReadTheSameUnderACommaDecimalCulture()
+    {
+        CultureInfo old = CultureInfo.CurrentCulture;
+        var comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+        comma.NumberFormat.NumberDecimalSeparator = ",";
+        comma.NumberFormat.NumberGroupSeparator = ".";
+        CultureInfo.CurrentCulture = comma;
+        try
+        {
+            XmlObject o = XmlObject.FromString(Xml);
+            o.SelectNode("root/item");
+            XmlNode n = SelectNode(LoadFromText(Xml), "root/item");
+            Assert.Equal((1.5f, 1.5f), (o.ReadFloatAttr("f", 0), ReadFloat(n, "f", 0)));
+            Assert.True(o.SelectNode("root/item[2]/text()") && o.ReadFloatValue(0) == 2.5f);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = old;
+        }
     }
 
     [Fact]
@@ -88,5 +111,8 @@ public class DataTests : WorldTest
         Assert.Equal(4, j.ReadObject("o").ReadObjectFromPath("p").ReadArray("q").Length + j.ReadArrayFromPath("o/p/q").Length);
         Assert.Null(j.ReadArray("o") ?? j.ReadArray("x") ?? j.ReadArrayFromPath("o/p") ?? j.ReadArrayFromPath("o/x/q"));
         Assert.Null(j.ReadObjectFromPath("o/x") ?? JsonObject.FromString("") ?? JsonObject.FromBytes(null));
+        Assert.Equal(("d", "d", 3), (j.ReadString("i", "d"), j.ReadString("b", "d"), j.ReadObject("a").ReadInt("k", 3)));
+        Assert.Null(j.ReadObjectFromPath("s/x") ?? j.ReadObjectFromPath("a/k"));
+        Assert.Null(j.ReadArrayFromPath("f/q"));
     }
 }

@@ -75,6 +75,8 @@ public class FileTests : WorldTest
         }
         Assert.True(UncompressFile(P("evil.zip"), P("t")) && File.Exists(P("t/ok.txt")) && !File.Exists(P("evil.txt")));
         Assert.False(CompressFile(P("no"), P("n"), 5) || CompressDir(P("no"), P("n.zip"), 5));
+        Directory.CreateDirectory(P("busy.zip"));
+        Assert.False(CompressFile(P("evil.zip"), P("busy.zip"), 5));
         Assert.False(UncompressFile(P("no.zip"), null) || UncompressFile(null, null));
     }
 }
