@@ -162,6 +162,7 @@ public class AppInit : MonoBehaviour {
 			yield return new WaitForSeconds(0.05f);
 		}
 		XmlObject xml = XmlObject.FromBytes(req.downloadHandler.data);
+		req.Dispose();
 		if (xml == null || !xml.SelectNode("root"))
 		{
 			callback(null);

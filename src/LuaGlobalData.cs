@@ -124,8 +124,9 @@ public class LuaGlobalData
                     }
                 }
             }
-            catch (System.Exception)
+            catch (System.Exception e)
             {
+                UnityEngine.Debug.LogError(e);
             }
             finally
             {

@@ -70,9 +70,9 @@ public class LuaServe : MonoBehaviour
     }
 
     /// <summary>
-    /// In package mode assets come from the loaded bundle; otherwise the file is found by suffix
-    /// under DebugBuildFolder and loaded through the editor loader. Both paths return null after
-    /// logging when nothing is found.
+    /// In package mode assets come from the loaded bundle; otherwise the file is found by its
+    /// trailing path under DebugBuildFolder and loaded through the editor loader. Both paths return
+    /// null after logging when nothing is found.
     /// </summary>
     public object LoadAsset(string assetName, Type t)
     {
@@ -115,15 +115,13 @@ public class LuaServe : MonoBehaviour
     public void LoadAssetAsync(string assetName, Type t, LuaFunction func, LuaTable tb)
     {
         LuaCallback callback = new LuaCallback(func, tb);
-        if (_assetPkg == null)
+        if (!UsedDebugMode && _assetPkg == null)
         {
             Debug.LogError("can't load asset {" + assetName + ")");
             callback.Call(null);
             return;
         }
 
-        // This check runs before the debug-mode branch inside the coroutine, so in debug mode a
-        // missing package still ends with a null callback.
         StartCoroutine(LoadAssetAsync(assetName, t, callback));
     }
 
@@ -339,9 +337,9 @@ public class LuaServe : MonoBehaviour
 
         for (int i = 0; i < list.Count; ++i)
         {
-            // Matching is by suffix, so "main.txt" also matches "xmain.txt"; the first entry in
-            // listing order is returned.
-            if (list[i].EndsWith(fileName))
+            // Matching is by whole trailing path segments, so "main.txt" does not match
+            // "xmain.txt"; the first entry in listing order is returned.
+            if (list[i].EndsWith("/" + fileName.TrimStart('/')))
             {
                 return list[i];
             }

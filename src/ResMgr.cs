@@ -297,13 +297,19 @@ public class ResMgr : MonoBehaviour
     public UnityEngine.Object DestroyScenes(bool unload)
     {
         ResPkg resPkg = null;
+        List<string> unloaded = new List<string>();
         foreach(KeyValuePair<string, ResPkg> kv in _resPkgDict)
         {
             resPkg = kv.Value;
             if (resPkg.assetBundle != null && resPkg.assetBundle.isStreamedSceneAssetBundle)
             {
                 UnloadPackage(resPkg, unload);
+                unloaded.Add(kv.Key);
             }
+        }
+        for (int i = 0; i < unloaded.Count; i++)
+        {
+            _resPkgDict.Remove(unloaded[i]);
         }
         return null;
     }
@@ -374,10 +380,11 @@ public class ResMgr : MonoBehaviour
         byte[] bytes = req.downloadHandler.data;
         bytes = TextUtil.BitDecode(bytes, "BUNDLE_KEY_PLACEHOLDER");
         var createRequest = AssetBundle.LoadFromMemoryAsync(bytes);
+        float loadedProgress = progress;
         while (!createRequest.isDone)
         {
             yield return new WaitForSeconds(0.02f);
-            progress += createRequest.progress / 10.0f;
+            progress = loadedProgress + createRequest.progress / 10.0f;
             if (resPkg.onProgress != null)
             {
                 resPkg.onProgress(progress);
@@ -386,10 +393,14 @@ public class ResMgr : MonoBehaviour
         resPkg.assetBundle = createRequest.assetBundle;
         // Destroy was requested during the load: the bundle is unloaded and waiting callbacks are
         // never invoked.
+        ResPkg current;
         if (resPkg.bundleStatus == BundleStatus.destroy)
         {
             UnloadPackage(resPkg, true);
-            _resPkgDict.Remove(resPkg.pkgName);
+            if (_resPkgDict.TryGetValue(resPkg.pkgName, out current) && current == resPkg)
+            {
+                _resPkgDict.Remove(resPkg.pkgName);
+            }
         }
         else
         {

@@ -125,6 +125,9 @@ public class PackageTests : WorldTest
         res.DestroyScenes(false);
         Assert.False(scene);
         Assert.True(ui && font);
+        res.LoadPackage("scene", false, null, b => scene = b);
+        Until(() => scene);
+        Assert.Same(scene, res.GetPackage("scene"));
         ResMgr.DestroyPackage("/ui");
         Assert.False(ui || panel);
         Assert.Null(res.GetPackage("ui"));
@@ -142,6 +145,13 @@ public class PackageTests : WorldTest
         Frames(5);
         Assert.False(finished);
         Assert.Null(res.GetPackage("ui"));
+
+        res.LoadPackage("ui", false, null, null);
+        ResMgr.DestroyPackage("ui");
+        res.LoadPackage("ui", false, null, b => ui = b);
+        Until(() => ui);
+        Frames(5);
+        Assert.Same(ui, res.GetPackage("ui"));
     }
 
     [Fact]
