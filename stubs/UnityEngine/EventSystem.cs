@@ -90,7 +90,6 @@ namespace UnityEngine.EventSystems
             PointerEventData e = new PointerEventData(current) { position = position, pressPosition = position, eligibleForClick = true };
             s_pointer = e;
             Input.SetTouches(position);
-            Input.SetMouseDelta(Vector2.zero);
             if (!current)
                 return;
             GameObject hit = RaycastTop(e);
@@ -111,7 +110,6 @@ namespace UnityEngine.EventSystems
             e.delta = position - e.position;
             e.position = position;
             Input.SetTouches(position);
-            Input.SetMouseDelta(e.delta);
             if (!current || e.pointerDrag == null)
                 return;
             if (!e.dragging && (e.position - e.pressPosition).sqrMagnitude >= DragThreshold * DragThreshold)
@@ -149,7 +147,6 @@ namespace UnityEngine.EventSystems
             }
             s_pointer = null;
             Input.SetTouches();
-            Input.SetMouseDelta(Vector2.zero);
         }
 
         internal static void ResetPointer()

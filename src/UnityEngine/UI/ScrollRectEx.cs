@@ -31,10 +31,10 @@ namespace UnityEngine.UI
 			m_triggerParent = false;
 			if(m_parentView != null && m_parentView.gameObject.activeInHierarchy && m_parentView.enabled)
 			{
-				// The larger axis of this frame's mouse movement decides whether the drag goes to
-				// the parent.
-				var deltaMouseX = Mathf.Abs(Input.GetAxis("Mouse X"));
-				var deltaMouseY = Mathf.Abs(Input.GetAxis("Mouse Y"));
+				// The larger axis of the drag's own movement decides whether the drag goes to the
+				// parent.
+				var deltaMouseX = Mathf.Abs(eventData.delta.x);
+				var deltaMouseY = Mathf.Abs(eventData.delta.y);
 				ScrollView.MotionType dragDir;
 				if(deltaMouseX > deltaMouseY)
 				{
@@ -57,8 +57,8 @@ namespace UnityEngine.UI
 			}
 			else if(m_parentRect != null && m_parentRect.gameObject.activeInHierarchy && m_parentRect.enabled)
 			{
-				var deltaMouseX = Mathf.Abs(Input.GetAxis("Mouse X"));
-				var deltaMouseY = Mathf.Abs(Input.GetAxis("Mouse Y"));
+				var deltaMouseX = Mathf.Abs(eventData.delta.x);
+				var deltaMouseY = Mathf.Abs(eventData.delta.y);
 				// Hand off only along an axis this rect cannot scroll and the parent can.
 				if(deltaMouseX > deltaMouseY && this.horizontal == false && m_parentRect.horizontal == true)
 				{
