@@ -58,7 +58,12 @@ public class SocketClient : MonoBehaviour
         {
             if (m_connections[i] != null)
             {
+                bool closed = !m_connections[i].Connected;
                 m_connections[i].Update();
+                if (closed)
+                {
+                    m_connections.RemoveAt(i--);
+                }
             }
         }
     }
@@ -113,6 +118,7 @@ public class ConnectEvent : MonoBehaviour
             }
             else
             {
+                socket.Close();
                 result = -1;
             }
         }, null);

@@ -100,7 +100,11 @@ public class SocketConntion
     {
         while(m_recvPackageQueue.Count > 0)
         {
-            SocketReader pkg = m_recvPackageQueue.Dequeue();
+            SocketReader pkg;
+            lock (m_recvPackageQueue)
+            {
+                pkg = m_recvPackageQueue.Dequeue();
+            }
             if (pkg != null)
             {
                 Messenger.Dispatch(pkg.ProtocolID(), pkg);
@@ -134,7 +138,7 @@ public class SocketConntion
         }
 
         SocketWriter pkg = m_sendPackageQueue.Peek();
-        m_sendEventArgs.SetBuffer(pkg.Data(), m_sendBufferIndex, pkg.DataLength());
+        m_sendEventArgs.SetBuffer(pkg.Data(), m_sendBufferIndex, pkg.DataLength() - m_sendBufferIndex);
 
         if (!m_sendEventArgs.AcceptSocket.SendAsync(m_sendEventArgs))
         {
@@ -216,7 +220,10 @@ public class SocketConntion
             leftLength -= usedLength;
             if (m_curRecvPackage.IsInputComplete())
             {
-                m_recvPackageQueue.Enqueue(m_curRecvPackage);
+                lock (m_recvPackageQueue)
+                {
+                    m_recvPackageQueue.Enqueue(m_curRecvPackage);
+                }
                 m_curRecvPackage = null;
             }
             if(leftLength <= 0)

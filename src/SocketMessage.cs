@@ -161,6 +161,7 @@ public class SocketReader
             ushort size = BitConverter.ToUInt16(_dataBytes, _index);
             _index += 2;
             val = BitConverter.ToUInt16(_dataBytes, _index);
+            val = (ushort)IPAddress.NetworkToHostOrder((short)val);
             _index += size;
         }
         catch (Exception)
@@ -178,6 +179,7 @@ public class SocketReader
             ushort size = BitConverter.ToUInt16(_dataBytes, _index);
             _index += 2;
             val = BitConverter.ToUInt32(_dataBytes, _index);
+            val = (uint)IPAddress.NetworkToHostOrder((int)val);
             _index += size;
         }
         catch (Exception)
@@ -195,6 +197,7 @@ public class SocketReader
             ushort size = BitConverter.ToUInt16(_dataBytes, _index);
             _index += 2;
             val = BitConverter.ToUInt64(_dataBytes, _index);
+            val = (ulong)IPAddress.NetworkToHostOrder((long)val);
             _index += size;
         }
         catch (Exception)
@@ -300,7 +303,8 @@ public class SocketReader
         {
             ushort size = BitConverter.ToUInt16(_dataBytes, _index);
             _index += 2;
-            val = BitConverter.ToSingle(_dataBytes, _index);
+            int tmpV = IPAddress.NetworkToHostOrder(BitConverter.ToInt32(_dataBytes, _index));
+            val = BitConverter.ToSingle(BitConverter.GetBytes(tmpV), 0);
             _index += size;
         }
         catch (Exception)
@@ -317,7 +321,8 @@ public class SocketReader
         {
             ushort size = BitConverter.ToUInt16(_dataBytes, _index);
             _index += 2;
-            val = BitConverter.ToDouble(_dataBytes, _index);
+            long tmpV = IPAddress.NetworkToHostOrder(BitConverter.ToInt64(_dataBytes, _index));
+            val = BitConverter.ToDouble(BitConverter.GetBytes(tmpV), 0);
             _index += size;
         }
         catch (Exception)

@@ -12,8 +12,6 @@ namespace Servers
 {
     public sealed class GameServer : IDisposable
     {
-        static readonly Type[] s_littleEndian = { typeof(ushort), typeof(uint), typeof(ulong), typeof(float), typeof(double) };
-        readonly Dictionary<ushort, Type[]> m_schemas = new Dictionary<ushort, Type[]>();
         readonly List<TcpClient> m_clients = new List<TcpClient>();
         TcpListener m_listener;
         int m_ended;
@@ -26,16 +24,6 @@ namespace Servers
 
         /// <summary>Connections that have ended (closed by the client, or by Stop).</summary>
         public int ended { get { return Volatile.Read(ref m_ended); } }
-
-        /// <summary>Declares the kinds of a protocol's fields, as a real server knows its message schema.
-        /// A request's numbers come in network order; the client reads signed integers in network order
-        /// too, but unsigned ones and floats as BitConverter reads them, so only those are converted.
-        /// Undeclared fields go back as they came.</summary>
-        public void Declare(ushort protocolId, params Type[] fields)
-        {
-            lock (m_schemas)
-                m_schemas[protocolId] = fields;
-        }
 
         /// <summary>Listens on a free port.</summary>
         public void Start()
@@ -120,18 +108,13 @@ namespace Servers
         void Answer(byte[] head, byte[] body, MemoryStream answers)
         {
             ushort id = (ushort)(head[5] << 8 | head[6]);
-            Type[] fields;
-            lock (m_schemas)
-                m_schemas.TryGetValue(id, out fields);
             var outBody = new MemoryStream();
-            for (int at = 0, i = 0; at < body.Length; i++)
+            for (int at = 0; at < body.Length;)
             {
                 int size = body[at] << 8 | body[at + 1];
                 byte[] value = new byte[size];
                 Buffer.BlockCopy(body, at + 2, value, 0, size);
                 at += 2 + size;
-                if (fields != null && i < fields.Length && Array.IndexOf(s_littleEndian, fields[i]) >= 0 && BitConverter.IsLittleEndian)
-                    Array.Reverse(value);
                 outBody.Write(BitConverter.GetBytes((ushort)size));
                 outBody.Write(value);
             }

@@ -50,8 +50,6 @@ public class SocketTests : WorldTest
         using (var server = new GameServer())
         {
             server.Start();
-            server.Declare(801, typeof(byte), typeof(bool), typeof(ushort), typeof(uint), typeof(ulong),
-                typeof(short), typeof(int), typeof(long), typeof(float), typeof(double), typeof(string), typeof(byte[]));
             SocketConntion conn = Connect(server);
             SocketReader r = null;
             Messenger.AddListener(801, p => r = p);
