@@ -393,10 +393,10 @@ public class ResMgr : MonoBehaviour
         resPkg.assetBundle = createRequest.assetBundle;
         // Destroy was requested during the load: the bundle is unloaded and waiting callbacks are
         // never invoked.
-        ResPkg current;
         if (resPkg.bundleStatus == BundleStatus.destroy)
         {
             UnloadPackage(resPkg, true);
+            ResPkg current;
             if (_resPkgDict.TryGetValue(resPkg.pkgName, out current) && current == resPkg)
             {
                 _resPkgDict.Remove(resPkg.pkgName);
