@@ -28,7 +28,7 @@ public class VideoPlayerEx : MonoBehaviour
         get { return _playSize; }
     }
 
-    public VideoScaleMode scaleMode {get;set;}
+    public VideoAspectRatio scaleMode {get;set;}
     public bool loop { get; set; }
 
     public float volume

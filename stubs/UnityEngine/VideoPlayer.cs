@@ -13,7 +13,7 @@ namespace UnityEngine.Video
         Url,
     }
 
-    public enum VideoScaleMode
+    public enum VideoAspectRatio
     {
         NoScaling,
         FitInside,
