@@ -76,7 +76,7 @@ public class AppInit : MonoBehaviour {
 			p = _needDownload ? _initProgress * 0.2f + _downProgress * 0.8f : _initProgress;
 		}
 		var size = LoadingBar.rectTransform.sizeDelta;
-		size.x = _loadingBarWidth * p* 1.0f;
+		size.x = _loadingBarWidth * p;
 		LoadingBar.rectTransform.sizeDelta = size;
     }
 

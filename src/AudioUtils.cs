@@ -43,8 +43,7 @@ public class AudioUtils
         }
 
         int freq = clip.frequency;
-        int chanels = clip.channels;
-        int sampleSize = clip.samples;
+        int channels = clip.channels;
 
         byte[] bytes = ConvertAudioClipToPCM16(clip);
         FileStream fileStream = new FileStream(filePath, FileMode.Create);
@@ -65,20 +64,20 @@ public class AudioUtils
         byte[] subChunk1 = BitConverter.GetBytes(16);
         fileStream.Write(subChunk1, 0, 4);
 
-        ushort two = 1;
-        byte[] audioFormat = BitConverter.GetBytes(two);
+        ushort pcmFormat = 1;
+        byte[] audioFormat = BitConverter.GetBytes(pcmFormat);
         fileStream.Write(audioFormat, 0, 2);
 
-        byte[] numChannels = BitConverter.GetBytes(chanels);
+        byte[] numChannels = BitConverter.GetBytes(channels);
         fileStream.Write(numChannels, 0, 2);
 
         byte[] sampleRate = BitConverter.GetBytes(freq);
         fileStream.Write(sampleRate, 0, 4);
 
-        byte[] byteRate = BitConverter.GetBytes(freq * chanels * 2);
+        byte[] byteRate = BitConverter.GetBytes(freq * channels * 2);
         fileStream.Write(byteRate, 0, 4);
 
-        ushort blockAlign = (ushort)(chanels * 2);
+        ushort blockAlign = (ushort)(channels * 2);
         fileStream.Write(BitConverter.GetBytes(blockAlign), 0, 2);
 
         ushort bps = 16;

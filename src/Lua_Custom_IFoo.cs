@@ -35,9 +35,9 @@ public class Lua_Custom_IFoo : LuaObject {
 				Custom.IFoo self = (Custom.IFoo)checkSelf(l);
 				int val;
 				checkType(l, 2, out val);
-				bool cool;
-				checkType(l, 3, out cool);
-				self.setInt(val, cool);
+				bool add;
+				checkType(l, 3, out add);
+				self.setInt(val, add);
 				pushValue(l, true);
 				return 1;
 			}

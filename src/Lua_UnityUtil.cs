@@ -281,14 +281,14 @@ public class Lua_UnityUtil : LuaObject
     {
         try
         {
-			UnityEngine.Vector3[] out_is;
+			UnityEngine.Vector3[] posArr;
 			// The out array is filled by the same call, so it must be read only after
 			// GetAllTouchPos returns; both values go back to Lua, giving three results in all with
 			// the leading true.
-			var ret = UnityUtil.GetAllTouchPos(out out_is);
+			var ret = UnityUtil.GetAllTouchPos(out posArr);
 			pushValue(l, true);
 			pushValue(l, ret);
-			pushValue(l, out_is);
+			pushValue(l, posArr);
 			// Three results: the success flag, the return value, then the out array, in that
 			// order; Lua callers unpack them by position.
 			return 3;

@@ -12,9 +12,9 @@ public class PageView : MonoBehaviour, IBeginDragHandler, IEndDragHandler
 	public ScrollView m_ScrollView;
 
 	private int m_IndexOfPage;
-	private Vector2 m_DragDetla = Vector2.zero;
+	private Vector2 m_DragDelta = Vector2.zero;
 	private float m_DragTime = 0f;
-	private bool m_FristInit = true;
+	private bool m_FirstInit = true;
 	private bool m_Inited = false;
 	private bool m_Atonce = false;
 
@@ -26,7 +26,7 @@ public class PageView : MonoBehaviour, IBeginDragHandler, IEndDragHandler
 	/// </summary>
 	public void OnBeginDrag(PointerEventData eventData)
 	{
-		m_DragDetla = m_ScrollView.content.anchoredPosition;
+		m_DragDelta = m_ScrollView.content.anchoredPosition;
 		m_DragTime = Time.time;
 	}
 
@@ -34,18 +34,18 @@ public class PageView : MonoBehaviour, IBeginDragHandler, IEndDragHandler
 	{
 		int nNewIndex = m_IndexOfPage;
 
-		m_DragDetla = m_ScrollView.content.anchoredPosition - m_DragDetla;
+		m_DragDelta = m_ScrollView.content.anchoredPosition - m_DragDelta;
 		m_DragTime = Time.time - m_DragTime;
 
 		if(m_ScrollView.motionType == ScrollView.MotionType.Horizontal)
 		{
 			// A flick under 0.2 s or a drag of at least half an item turns the page. Otherwise it
 			// snaps back. Example: itemSize.x 400 needs 200 units.
-			if(m_DragTime < 0.2f || m_DragDetla.magnitude >= m_ScrollView.itemSize.x/2)
+			if(m_DragTime < 0.2f || m_DragDelta.magnitude >= m_ScrollView.itemSize.x/2)
 			{
 				// Content moving toward negative x goes to the next page. Moves within 1 unit are
 				// ignored.
-				if(m_DragDetla.x < -1f)
+				if(m_DragDelta.x < -1f)
 				{
 					++nNewIndex;
 					// Looping views keep unbounded indices, and the enter and leave callbacks wrap
@@ -55,7 +55,7 @@ public class PageView : MonoBehaviour, IBeginDragHandler, IEndDragHandler
 						nNewIndex = Mathf.Clamp(nNewIndex, 0, (int)m_ScrollView.numItems - 1);
 					}
 				}
-				else if(m_DragDetla.x > 1f)
+				else if(m_DragDelta.x > 1f)
 				{
 					--nNewIndex;
 					if(m_ScrollView.loop == false)
@@ -69,10 +69,10 @@ public class PageView : MonoBehaviour, IBeginDragHandler, IEndDragHandler
 		}
 		else // ScrollView.MotionType.Vertical
 		{
-			if(m_DragTime < 0.2f || m_DragDetla.magnitude >= m_ScrollView.itemSize.y/2)
+			if(m_DragTime < 0.2f || m_DragDelta.magnitude >= m_ScrollView.itemSize.y/2)
 			{
 				// Content moving toward negative y goes to the next page.
-				if(m_DragDetla.y < -1f)
+				if(m_DragDelta.y < -1f)
 				{
 					++nNewIndex;
 					if(m_ScrollView.loop == false)
@@ -80,7 +80,7 @@ public class PageView : MonoBehaviour, IBeginDragHandler, IEndDragHandler
 						nNewIndex = Mathf.Clamp(nNewIndex, 0, (int)m_ScrollView.numItems - 1);
 					}
 				}
-				else if(m_DragDetla.y > 1f)
+				else if(m_DragDelta.y > 1f)
 				{
 					--nNewIndex;
 					if(m_ScrollView.loop == false)
@@ -115,10 +115,10 @@ public class PageView : MonoBehaviour, IBeginDragHandler, IEndDragHandler
 			
 		// On the first call the previous index is -1. Leave is skipped, and enter fires unless
 		// index is also -1.
-		int nLastIndex = m_FristInit == true ? -1 : m_IndexOfPage;
+		int nLastIndex = m_FirstInit == true ? -1 : m_IndexOfPage;
 		m_IndexOfPage = index;
 
-		if(m_FristInit == false && nLastIndex != index && m_onLeavePage != null)
+		if(m_FirstInit == false && nLastIndex != index && m_onLeavePage != null)
 		{
 			int nLogicIndex = nLastIndex;	
 			// With zero items, page 0 is reported, so the modulo never divides by zero.
@@ -165,7 +165,7 @@ public class PageView : MonoBehaviour, IBeginDragHandler, IEndDragHandler
 			m_onEnterPage.Call(nLogicIndex);
 		}
 
-		m_FristInit = false;
+		m_FirstInit = false;
 	}
 
 	public void RegisterEnterEvent(LuaFunction func, LuaTable tab = null)
@@ -212,7 +212,7 @@ public class PageView : MonoBehaviour, IBeginDragHandler, IEndDragHandler
 		// Set before the nested SetPageIndex so it does not re-enter Init. That nested call fires
 		// enter only, and the outer call then fires leave for it.
 		m_Inited = true;
-		m_FristInit = true;
+		m_FirstInit = true;
 		if(m_ScrollView.loop == true)
 		{
 			// Looping needs unrestricted movement so the content can scroll past either end.

@@ -56,7 +56,7 @@ public class SocketConntion
             m_sendPackageQueue.Enqueue(pkg);
             if (!m_sending)
             {
-                SendFristPackage();
+                SendFirstPackage();
             }
         }
     }
@@ -129,7 +129,7 @@ public class SocketConntion
         }
     }
 
-    private void SendFristPackage()
+    private void SendFirstPackage()
     {
         m_sending = m_sendPackageQueue.Count > 0;
         if (m_sendPackageQueue.Count == 0)
@@ -182,7 +182,7 @@ public class SocketConntion
             }
         }
 
-        SendFristPackage();
+        SendFirstPackage();
     }
 
     private void OnRecvCompleted(object sender, SocketAsyncEventArgs e)

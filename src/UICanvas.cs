@@ -158,18 +158,18 @@ public class UICanvas : MonoBehaviour
         }
         RectTransform parent = rectTrans.parent as RectTransform;
         Camera camera = instance.m_canvas.renderMode == RenderMode.ScreenSpaceOverlay ? null : instance.m_canvas.worldCamera;
-        Vector2 middelPos = Vector2.zero;
-        if(RectTransformUtility.ScreenPointToLocalPointInRectangle(parent, screenPos, camera, out middelPos))
+        Vector2 middlePos = Vector2.zero;
+        if(RectTransformUtility.ScreenPointToLocalPointInRectangle(parent, screenPos, camera, out middlePos))
         {
             Vector2 parentSize = parent.rect.size;
             // The parent-local point is relative to the parent's pivot-centred rect. The delta
             // moves it into the frame used by the anchor at anchorMin, so for example an anchorMin
             // of (0,0) in a 200x100 parent adds (100,50).
             Vector2 delta = new Vector2(parentSize.x * (0.5f - rectTrans.anchorMin.x), parentSize.y * (0.5f - rectTrans.anchorMin.y));
-            middelPos = middelPos + delta;
+            middlePos = middlePos + delta;
         }
         
-        return middelPos;
+        return middlePos;
     }
 
     // 将屏幕空间坐标转换为世界空间坐标
@@ -252,10 +252,9 @@ public class UICanvas : MonoBehaviour
             result = null;
             return false;
         }
-        Vector3 pos = screenPos;
         PointerEventData eventData = new PointerEventData(EventSystem.current);
-        eventData.pressPosition = new Vector2(pos.x, pos.y);
-        eventData.position = new Vector2(pos.x, pos.y);
+        eventData.pressPosition = new Vector2(screenPos.x, screenPos.y);
+        eventData.position = new Vector2(screenPos.x, screenPos.y);
         result = new List<RaycastResult>();
         // The result is false when nothing is hit, and also when there is no canvas, in which case
         // the list is null.
@@ -285,9 +284,9 @@ public class UICanvas : MonoBehaviour
 
         // A transparent full-design-size Image makes the canvas root itself a raycast target, so
         // it can act as the lowest event layer.
-        UnityEngine.UI.Image n = m_lowestEventLayer.AddComponent<Image>();
-        n.rectTransform.sizeDelta = m_canvasScaler.referenceResolution;
-        n.color = Color.clear;
+        UnityEngine.UI.Image image = m_lowestEventLayer.AddComponent<Image>();
+        image.rectTransform.sizeDelta = m_canvasScaler.referenceResolution;
+        image.color = Color.clear;
     }
 
     void OnDestroy()

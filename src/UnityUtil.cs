@@ -217,11 +217,11 @@ public class UnityUtil
     /// <returns></returns>
     public static string GetStreamAssetPath(string fileName)
     {
-        string relativePath = UnityEngine.Application.streamingAssetsPath;
+        string path = UnityEngine.Application.streamingAssetsPath;
         if (string.IsNullOrEmpty(fileName) || fileName[0] != '/')
             fileName = "/" + fileName;
-        relativePath += fileName;
-        return relativePath;
+        path += fileName;
+        return path;
     }
 
     /// <summary>
@@ -353,17 +353,17 @@ public class UnityUtil
         if (camera == null || rectTrans == null)
         {
             Debug.LogError("can not convert position, camera or transform is null");
-            return new Vector3(0, 0, 0);
+            return Vector3.zero;
         } 
         RectTransform parentRectTrans = rectTrans.parent as RectTransform;
-        Vector2 worldPos = Vector2.zero;
-        if (RectTransformUtility.ScreenPointToLocalPointInRectangle(parentRectTrans,screenPos,camera,out worldPos))
+        Vector2 localPos = Vector2.zero;
+        if (RectTransformUtility.ScreenPointToLocalPointInRectangle(parentRectTrans,screenPos,camera,out localPos))
         {
             Vector2 parentSize = parentRectTrans.rect.size;
             var parentOffset = new Vector2(parentSize.x * (0.5f - rectTrans.anchorMin.x),parentSize.y * (0.5f - rectTrans.anchorMin.y));
-            worldPos += parentOffset;
+            localPos += parentOffset;
         }
-        return worldPos;
+        return localPos;
     }
 
     public static Vector3 ScreenToWorldPos(Camera camera,Transform transform,Vector3 screenPos)
@@ -371,7 +371,7 @@ public class UnityUtil
         if (camera == null || transform == null)
         {
             Debug.LogError("can not convert position, camera or transform is null");
-            return new Vector3(0, 0, 0);
+            return Vector3.zero;
         }
         screenPos.z = camera.WorldToScreenPoint(transform.position).z;
         var pos = camera.ScreenToWorldPoint(screenPos);
@@ -384,7 +384,7 @@ public class UnityUtil
         if (camera == null || transform == null)
         {
             Debug.LogError("can not convert position, camera or transform is null");
-            return new Vector3(0, 0, 0);
+            return Vector3.zero;
         }
         screenPos.z = camera.WorldToScreenPoint(transform.position).z;
         var pos = camera.ScreenToWorldPoint(screenPos);
@@ -400,7 +400,7 @@ public class UnityUtil
         if (camera == null || transform == null)
         {
             Debug.LogError("can not convert position, camera or transform is null");
-            return new Vector3(0, 0, 0);
+            return Vector3.zero;
         }
         Vector3 screenPos = camera.ViewportToScreenPoint(viewPos);
         screenPos.z = camera.WorldToScreenPoint(transform.position).z;

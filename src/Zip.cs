@@ -113,7 +113,7 @@ public class Zip
                 Crc32 crc = new Crc32();
                 // Files whose names end in ".meta" are left out; a subfolder with no files
                 // produces no entry.
-                Hashtable filesTable = GetAllFies(DirToZip);
+                Hashtable filesTable = GetAllFiles(DirToZip);
                 foreach (DictionaryEntry d in filesTable)
                 {
                     FileStream fs = File.OpenRead(d.Key.ToString());
@@ -304,7 +304,7 @@ public class Zip
         return Path.GetFullPath(path).StartsWith(root, StringComparison.Ordinal);
     }
 
-    private static Hashtable GetAllFies(string dir)
+    private static Hashtable GetAllFiles(string dir)
     {
         Hashtable filesTable = new Hashtable();
         DirectoryInfo fileDire = new DirectoryInfo(dir);
