@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
-using System.Text;
 
 namespace UnityEngine
 {
@@ -20,7 +19,6 @@ namespace UnityEngine
 
         public byte[] bytes { get { return m_bytes; } }
 
-        public string text { get { return Encoding.UTF8.GetString(m_bytes); } }
     }
 
     public class AssetBundle : Object

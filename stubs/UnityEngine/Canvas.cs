@@ -92,10 +92,6 @@ namespace UnityEngine
     {
         readonly HashSet<long> m_requested = new HashSet<long>();
 
-        public Font()
-        {
-        }
-
         public Font(string name)
         {
             this.name = name;

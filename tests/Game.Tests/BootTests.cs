@@ -26,8 +26,7 @@ public class BootTests : WorldTest
 
     static bool Downloaded(string pkg)
     {
-        string path;
-        return HttpDownloader.GetDownloadedFile("Main/" + pkg, out path);
+        return HttpDownloader.GetDownloadedFile("Main/" + pkg, out _);
     }
 
     /// <summary>The package server at www.appserver.example: the packages and their config.xml,
